@@ -52,11 +52,12 @@ namespace UnityEngine
             return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
         }
 
-        /// <summary>Finds an object by its path from a root, active or not.</summary>
+        /// <summary>Finds an object by its path from a root, active or not; while a scene is
+        /// built, among that scene's objects only.</summary>
         public static GameObject Find(string path)
         {
             var parts = path.Split(new[] { '/' }, 2);
-            foreach (var root in Live().Where(g => g.transform.parent == null && g.name == parts[0]))
+            foreach (var root in Live().Where(g => g.transform.parent == null && g.name == parts[0] && !(loading && g.kept)))
             {
                 var t = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
                 if (t != null) return t.gameObject;
