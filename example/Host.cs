@@ -37,8 +37,7 @@ public static class Host
                 return;
             case "key":
                 KeyCode key;
-                Input(Enum.TryParse(arg, out key) && key != KeyCode.None, arg);
-                if (key != KeyCode.None) PlayMode.Press(key);
+                Input(Enum.TryParse(arg, out key) && key != KeyCode.None && PlayMode.Press(key), arg);
                 return;
             case "wait":
                 PlayMode.Run(float.Parse(arg, CultureInfo.InvariantCulture));

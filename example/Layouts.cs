@@ -27,6 +27,7 @@ public static class Layouts
             int slash = path.LastIndexOf('/');
             go = new GameObject(path.Substring(slash + 1));
             if (slash > 0) go.transform.parent = Obj(path.Substring(0, slash)).transform;
+            go.transform.localPosition = new Vector3();
         }
         go.SetActive(active);
         return go;
@@ -216,10 +217,11 @@ public static class Layouts
             itemTrig.Add<CollisionInChild>();
         }
 
-        Obj("Level/Tiles1").At(5, -0.5f).Sprite("Tiles").Box(30, 1, false);
-        Obj("Level/Tiles2").At(46, -0.5f).Sprite("Tiles").Box(48, 1, false);
+        // The ground's top is at y = 0, with a gap from x = 20 to 22 and a DeathZone at its bottom.
+        Obj("Level/Tiles1").At(5, -5).Sprite("Tiles").Box(30, 10, false);
+        Obj("Level/Tiles2").At(46, -5).Sprite("Tiles").Box(48, 10, false);
         Obj("Level/JumpTrig").At(18.6f, 0.5f).Box(1.2f, 1, true);
-        Obj("Level/DeathZone").At(21, -5).Box(2, 2, true);
+        Obj("Level/DeathZone").At(21, -8).Box(2, 2, true);
         foreach (var stone in new[] { "ItemStone", "ItemStone (1)" })
         {
             float x = stone == "ItemStone" ? 10 : 30;
@@ -237,6 +239,8 @@ public static class Layouts
         cam.Add<CameraAspect>().printOrgAspect = true;
         Obj("Main Camera/Finish").Add<Animator>();
         Obj("Main Camera/GameOver").Add<Animator>();
+        // The window waits below the screen, out of the racers' way, until it goes up.
+        Obj("Main Camera/GameOver/Window").At(0, -20);
         foreach (var racer in racers) Obj("Main Camera/GameOver/Window/Char_" + racer, false).Sprite("GameOver_" + racer);
         Button("Main Camera/GameOver/Window/Retry");
         Button("Main Camera/GameOver/Window/Main");

@@ -23,7 +23,7 @@ namespace UnityEngine
         internal static string activeScene = string.Empty;
         internal static bool loading;
         internal static int frame, pass;
-        static float fixedTime;
+        static double gameTime, fixedTime;
 
         public static void Report(string line)
         {
@@ -115,7 +115,8 @@ namespace UnityEngine
             keys.Clear();
             PlayerPrefs.prefs.Clear();
             Time.timeScale = 1;
-            Time.time = Time.unscaledTime = fixedTime = 0;
+            Time.time = Time.unscaledTime = 0;
+            gameTime = fixedTime = 0;
             Screen.orientation = ScreenOrientation.LandscapeLeft;
             activeScene = string.Empty;
         }
@@ -146,13 +147,14 @@ namespace UnityEngine
             frame++;
             Time.unscaledTime += FrameTime;
             Time.deltaTime = FrameTime * Time.timeScale;
-            Time.time += Time.deltaTime;
+            gameTime += Time.deltaTime;
+            Time.time = (float)gameTime;
             foreach (var mb in Running().Where(mb => !mb.started))
             {
                 mb.started = true;
                 mb.Send("Start");
             }
-            while (fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
+            while (fixedTime + Time.fixedDeltaTime <= gameTime + 1e-5)
             {
                 fixedTime += Time.fixedDeltaTime;
                 float dt = Time.deltaTime;
@@ -185,10 +187,11 @@ namespace UnityEngine
         }
 
         /// <summary>A key held down for one frame.</summary>
-        public static void Press(KeyCode key)
+        public static bool Press(KeyCode key)
         {
             keys.Add(key);
             Frame();
+            return true;
         }
 
         /// <summary>A mouse click on an object with an enabled 2D collider, and the frame after it.</summary>
