@@ -304,6 +304,7 @@ namespace UnityEngine
             if (wait is WaitForSeconds) return Time.time >= resumeAt;
             if (wait is Coroutine c) return c.done;
             if (wait is AsyncOperation a) return a.isDone;
+            if (wait is WWW www) return www.isDone;
             return true;
         }
 

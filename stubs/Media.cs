@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -153,33 +154,42 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Downloads http(s) and file URLs at once, when it is made.</summary>
+    /// <summary>Downloads an http(s) URL in the background and a file URL at once; a coroutine
+    /// that yields it resumes once it is done.</summary>
     public class WWW : YieldInstruction
     {
         public readonly string url;
         public byte[] bytes = new byte[0];
         public string error;
+        readonly Thread download;
 
         public WWW(string url)
         {
             this.url = url;
-            try
+            download = new Thread(() =>
             {
-                var request = WebRequest.Create(url);
-                request.Timeout = 10000;
-                using (var response = request.GetResponse())
-                using (var stream = response.GetResponseStream())
-                using (var memory = new MemoryStream())
+                try
                 {
-                    stream.CopyTo(memory);
-                    bytes = memory.ToArray();
+                    var request = WebRequest.Create(url);
+                    request.Timeout = 10000;
+                    using (var response = request.GetResponse())
+                    using (var stream = response.GetResponseStream())
+                    using (var memory = new MemoryStream())
+                    {
+                        stream.CopyTo(memory);
+                        bytes = memory.ToArray();
+                    }
                 }
-            }
-            catch (Exception e)
-            {
-                error = e.Message;
-            }
+                catch (Exception e)
+                {
+                    error = e.Message;
+                }
+            }) { IsBackground = true };
+            download.Start();
+            if (url.StartsWith("file:", StringComparison.OrdinalIgnoreCase)) download.Join();
         }
+
+        public bool isDone { get { return !download.IsAlive; } }
 
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
 
