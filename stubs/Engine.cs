@@ -36,10 +36,10 @@ namespace UnityEngine
             return (Object)MemberwiseClone();
         }
 
+        /// <summary>Destroys a GameObject, the only kind the scripts destroy, at the end of the frame.</summary>
         public static void Destroy(Object obj)
         {
-            var go = obj as GameObject ?? ((Component)obj).gameObject;
-            PlayMode.destroyQueue.Add(go);
+            PlayMode.destroyQueue.Add((GameObject)obj);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -316,7 +316,9 @@ namespace UnityEngine
             {
                 bool moved = false;
                 var top = stack.Peek();
-                PlayMode.Guard(() => moved = top.MoveNext());
+                // A coroutine that throws ends there, with the coroutines it was nested in.
+                done = !PlayMode.Guard(() => moved = top.MoveNext());
+                if (done) return;
                 if (!moved)
                 {
                     stack.Pop();

@@ -31,15 +31,17 @@ namespace UnityEngine
         }
 
         // Runs one call from the engine into a script; an exception is logged as the editor's
-        // console would, and the frame goes on.
-        internal static void Guard(Action call)
+        // console would, and the frame goes on. False when it threw.
+        internal static bool Guard(Action call)
         {
             try { call(); }
             catch (Exception e)
             {
                 var inner = e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e;
                 Report("[exception] " + inner.GetType().Name + ": " + inner.Message);
+                return false;
             }
+            return true;
         }
 
         internal static IEnumerable<GameObject> Live()
