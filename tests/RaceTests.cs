@@ -88,6 +88,7 @@ public class RaceTests : Play
         AssertPrinted("[anim] Main Camera/GameOver: GoUp_Show");
         Assert.True(Find("Main Camera/GameOver/Window/Char_Goku").activeSelf);
         Assert.Equal(0, GameManager.scores["Level1_Goku"]);
+        Assert.True(Get<AudioSource>("Vegeta").mute);
         Assert.False(Get<AI_Control>("Vegeta").enabled);
         Assert.Equal(RigidbodyConstraints2D.FreezeAll, Get<Rigidbody2D>("Vegeta").constraints);
         lines.Clear();
@@ -106,6 +107,7 @@ public class RaceTests : Play
         Assert.True(Find("Canvas/Power/Max").activeSelf);
         Assert.Equal(200, Get<RectTransform>("Canvas/Power/Level").sizeDelta.x);
         Do("key LeftShift");
+        Hold("Goku", true);
         Assert.False(Find("Canvas/Power/Max").activeSelf);
         AssertPrinted("[anim] Goku: PowerCharging");
         Do("wait 1");
@@ -113,6 +115,10 @@ public class RaceTests : Play
         AssertPrinted("[anim] Picollo: GotHit");
         Do("wait 1.5");
         Assert.False(Find("Goku/Power").activeSelf);
+
+        // Rivals that do not lead fire on their own.
+        Do("wait 8");
+        Assert.Contains(lines, l => l.EndsWith(": PowerShooting") && !l.Contains("Goku"));
     }
 
     [Fact]
