@@ -123,15 +123,14 @@ namespace UnityEngine
 
         // Calls a message method found by name, as the engine does; one that returns IEnumerator
         // runs as a coroutine.
-        internal bool Send(string method, params object[] args)
+        internal void Send(string method, params object[] args)
         {
             var m = GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
-            if (m == null) return false;
+            if (m == null) return;
             object result = null;
             PlayMode.Guard(() => result = m.Invoke(this, args));
             if (result is IEnumerator e) StartCoroutine(e);
-            return true;
         }
     }
 
