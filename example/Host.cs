@@ -37,7 +37,9 @@ public static class Host
                 return;
             case "key":
                 KeyCode key;
-                Input(Enum.TryParse(arg, out key) && key != KeyCode.None && PlayMode.Press(key), arg);
+                bool known = Enum.TryParse(arg, out key) && key != KeyCode.None;
+                if (known) PlayMode.Press(key);
+                Input(known, arg);
                 return;
             case "wait":
                 PlayMode.Run(float.Parse(arg, CultureInfo.InvariantCulture));

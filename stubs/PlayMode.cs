@@ -189,11 +189,10 @@ namespace UnityEngine
         }
 
         /// <summary>A key held down for one frame.</summary>
-        public static bool Press(KeyCode key)
+        public static void Press(KeyCode key)
         {
             keys.Add(key);
             Frame();
-            return true;
         }
 
         /// <summary>A mouse click on an object with an enabled 2D collider, and the frame after it.</summary>
