@@ -117,7 +117,7 @@ public class AI_Control : MonoBehaviour
     {
         // moveSpeed is scaled by the frame step, so it is a speed per second and not a per-step
         // velocity. Vertical velocity is kept so gravity and jumps still act.
-        if (move) { rb.velocity = new Vector2((Vector2.right * moveSpeed * Time.deltaTime).x, rb.velocity.y); }
+        if (move) { rb.velocity = new Vector2(moveSpeed * Time.deltaTime, rb.velocity.y); }
         else { rb.velocity = new Vector2(0, rb.velocity.y); }
 
         // The camera eases toward a point camFollowOffset ahead of the player, with y and z held
@@ -171,7 +171,7 @@ public class AI_Control : MonoBehaviour
             
             // handle effects
             GameObject.Find("Canvas/PlayerIsDead/" + gm.playersIndexes[name]).GetComponent<Animator>().Play("Show");
-            if (isPlayer) { GameObject.Find("Canvas/Controls").gameObject.SetActive(false); }
+            if (isPlayer) { GameObject.Find("Canvas/Controls").SetActive(false); }
 
             // play dead sound
             PlayAudio(gm.sounds[gm.playersIndexes[name]].lose_others[Random.Range(0, gm.sounds[gm.playersIndexes[name]].lose_others.Length)]);

@@ -578,7 +578,7 @@ public class CrossPromo_Controller : MonoBehaviour
             {
                 // getPackageInfo throws when the package is missing, so the exception means "not
                 // installed".
-                AndroidJavaObject obj = pManager.Call<AndroidJavaObject>("getPackageInfo", pckg, 0);
+                pManager.Call<AndroidJavaObject>("getPackageInfo", pckg, 0);
                 return true;
             }
             catch (System.Exception e)

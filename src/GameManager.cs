@@ -253,14 +253,14 @@ public class GameManager : MonoBehaviour
         {
             AudioSource audio = player.GetComponent<AudioSource>();
             while (audio.isPlaying) yield return new WaitForEndOfFrame();
-            GameObject.Find("Canvas").gameObject.SetActive(false);
+            GameObject.Find("Canvas").SetActive(false);
             AdmobAds.instance.ShowInterstitial();
             GameObject.Find("Main Camera/GameOver/Window/").transform.Find("Char_" + player.name).gameObject.SetActive(true);
             GameObject.Find("Main Camera/GameOver").GetComponent<Animator>().Play("GoUp_Show");
             yield break;
         }
 
-        GameObject.Find("Canvas").gameObject.SetActive(false);
+        GameObject.Find("Canvas").SetActive(false);
 
         foreach (AI_Control ai in FindObjectsOfType<AI_Control>())
             if (!ai.isDead) ai.deadAtXpos = ai.transform.position.x;
