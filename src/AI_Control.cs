@@ -21,8 +21,8 @@ public class AI_Control : MonoBehaviour
     private bool move;
     [HideInInspector]
     public int pos;
-    private int pLayer;
-    private float bounds;
+    private int playersLayer;
+    private float halfWidth;
     private bool isPlayer;
     private RectTransform powerLevel;
     private float powerLevelWidth;
@@ -58,7 +58,7 @@ public class AI_Control : MonoBehaviour
         // initialize
         gm = GameObject.Find("GameManager").GetComponent<GameManager>();
         rb = GetComponent<Rigidbody2D>();
-        pLayer = LayerMask.NameToLayer("Players");
+        playersLayer = LayerMask.NameToLayer("Players");
         startMoveSpeed = moveSpeed;
         startJumpSpeed = jumpSpeed;
         startFillPowerFactor = fillPowerFactor;
@@ -93,7 +93,7 @@ public class AI_Control : MonoBehaviour
             }
         }
         // Half the sprite width sets the span of the ground probes that Jump casts.
-        bounds = GetComponent<Renderer>().bounds.extents.x;
+        halfWidth = GetComponent<Renderer>().bounds.extents.x;
         
         // wait until start race 
         while (gm.gamePaused)
@@ -319,12 +319,12 @@ public class AI_Control : MonoBehaviour
         if (!move || !jumpState || isUsingCloud) { return; }
 
         jumpState = false;
-        int mask = 1 << pLayer;
+        int mask = 1 << playersLayer;
         mask = ~mask;
-        // Rays are cast every 0.1 units across the body width, from -bounds up to bounds. Each one
+        // Rays are cast every 0.1 units across the body width, from -halfWidth up to halfWidth. Each one
         // looks 0.25 units down and ignores the Players layer, so standing on another racer does
         // not count as ground.
-        for (float i = -bounds; i < bounds; i += 0.1f)
+        for (float i = -halfWidth; i < halfWidth; i += 0.1f)
         {
             var hit = Physics2D.Raycast(new Vector2(transform.position.x + i, transform.position.y), -Vector2.up, 0.25f, mask);
             // Jump force is scaled by the fixed step, the same way moveSpeed is scaled in
@@ -460,9 +460,9 @@ public class AI_Control : MonoBehaviour
 
         // The item is cleared before any waiting, so a new stone can be picked up while an effect
         // is still running.
-        string _currentItem = currentItem;
+        string usedItem = currentItem;
         currentItem = string.Empty;
-        switch (_currentItem)
+        switch (usedItem)
         {
             case "Cloud":
                 isUsingCloud = true;

@@ -75,10 +75,10 @@ public class Backup : MonoBehaviour
 	public static void AddToJson(string key, string value)
 	{
 		
-		bool new_ = !File.Exists(GetFile());
+		bool isNewFile = !File.Exists(GetFile());
 
 		DataWrapper dw;
-		if (new_)
+		if (isNewFile)
 		{
 			dw = new DataWrapper();
 			dw.data = new BackupData[0];
@@ -100,7 +100,7 @@ public class Backup : MonoBehaviour
 				break;
 			}
 		}
-		if (new_ || !found)
+		if (isNewFile || !found)
 		{
 			BackupData bd = new BackupData(key, value);
 			list.Add(bd);

@@ -143,7 +143,7 @@ public class CrossPromo_Controller : MonoBehaviour
 	string folder = string.Empty;
 
     List<string> loadingVideo = new List<string>();
-    Dictionary<AudioSource, bool> audio = new Dictionary<AudioSource, bool>();
+    Dictionary<AudioSource, bool> audioMuteStates = new Dictionary<AudioSource, bool>();
     
 	IEnumerator Start()
     {
@@ -478,7 +478,7 @@ public class CrossPromo_Controller : MonoBehaviour
     IEnumerator VideoIsPlaying()
     {
         //mute all audiosource, play sfx for this content's audios
-        audio.Clear();
+        audioMuteStates.Clear();
         AudioSource[] sfx = GameObject.FindObjectsOfType<AudioSource>();
         foreach (AudioSource a in sfx)
         {
@@ -488,7 +488,7 @@ public class CrossPromo_Controller : MonoBehaviour
             {
                 // Stores each source's earlier mute state so it can be restored as it was, not
                 // simply unmuted.
-                audio.Add(a, a.mute);
+                audioMuteStates.Add(a, a.mute);
                 a.mute = true;
             }
         }
@@ -505,7 +505,7 @@ public class CrossPromo_Controller : MonoBehaviour
         }
 
         //turn on the audio, stop this content's sfx
-        foreach (KeyValuePair<AudioSource, bool> a in audio)
+        foreach (KeyValuePair<AudioSource, bool> a in audioMuteStates)
         {
             // A source may have been destroyed while muted. A destroyed Unity object tests false.
             if (a.Key)
@@ -541,7 +541,7 @@ public class CrossPromo_Controller : MonoBehaviour
 		content.Find("Video").gameObject.SetActive(false);
         GetComponent<Animator>().Play("SlideOut");
         videoPlayer.Stop();
-        foreach (KeyValuePair<AudioSource, bool> a in audio)
+        foreach (KeyValuePair<AudioSource, bool> a in audioMuteStates)
         {
             if (a.Key)
             {

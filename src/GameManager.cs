@@ -12,9 +12,9 @@ public class GameManager : MonoBehaviour
     private Dictionary<string, int> ranking = new Dictionary<string, int>();
     [HideInInspector]
     public Dictionary<string, int> playersIndexes = new Dictionary<string, int>();
-    int[] score = new int[] { 10, 5, 3, 0 };
+    int[] pointsPerPlace = new int[] { 10, 5, 3, 0 };
 
-    int pLayer;
+    int playersLayer;
 
     public float smoothCameraSens;
     
@@ -129,8 +129,8 @@ public class GameManager : MonoBehaviour
         playersIndexes.Add("MrSatan", 2);
         playersIndexes.Add("Vegeta", 3);
 
-        pLayer = LayerMask.NameToLayer("Players");
-        Physics2D.IgnoreLayerCollision(pLayer, pLayer, true);
+        playersLayer = LayerMask.NameToLayer("Players");
+        Physics2D.IgnoreLayerCollision(playersLayer, playersLayer, true);
 
         GameObject.Find("Canvas/Power/BG").GetComponent<Image>().sprite = powerBGs[selectedChar];
 
@@ -223,7 +223,7 @@ public class GameManager : MonoBehaviour
 
         ranking.Add(p.name, position);
 
-        scores[currentLevel + "_" + p.name] = isDead ? 0 : score[position - 1];
+        scores[currentLevel + "_" + p.name] = isDead ? 0 : pointsPerPlace[position - 1];
         if (p.tag == "Player")
         {
             if (position == 1 && !isDead)
@@ -274,7 +274,7 @@ public class GameManager : MonoBehaviour
                         if (ai2 != ai && ai2.deadAtXpos > ai.deadAtXpos)
                             enemyPos++;
                     ranking.Add(ai.transform.name, enemyPos + 1);
-                    scores[currentLevel + "_" + ai.transform.name] = ai.isDead ? 0 : score[enemyPos];
+                    scores[currentLevel + "_" + ai.transform.name] = ai.isDead ? 0 : pointsPerPlace[enemyPos];
                 }
 
         yield return new WaitForSeconds(2);
