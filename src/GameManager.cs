@@ -228,7 +228,7 @@ public class GameManager : MonoBehaviour
         {
             if (position == 1 && !isDead)
             {
-                if (SPlayerPrefs.GetInt(currentLevel + "_gotDB") == 0) // If player got Ball
+                if (SPlayerPrefs.GetInt(currentLevel + "_gotDB") == 0) // If player has not got the Ball yet
                 {
                     SPlayerPrefs.SetInt(currentLevel + "_gotDB", 1, true);
                     GameObject.Find("Canvas/Balls/Ball" + currentLevel.Substring(currentLevel.Length - 1)).GetComponent<Image>().enabled = true;
