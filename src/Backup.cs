@@ -37,16 +37,8 @@ public class Backup : MonoBehaviour
 
 	static string ToJson(DataWrapper dw)
 	{
-		string json = JsonUtility.ToJson(dw);
-		// Reformats the single-line JSON with line breaks and indentation. A comma or brace inside
-		// a key or value gets reformatted as well.
-		json = json.Replace("{", "{" + System.Environment.NewLine + "    ").
-		Replace("[{", "[" + System.Environment.NewLine + "{").
-		Replace("}]", "}" + System.Environment.NewLine + "]").
-		Replace(",", "," + System.Environment.NewLine + "    ").
-		Replace("}", System.Environment.NewLine + "}").
-		Replace("    {", "{").
-		Replace("    \"data\"", "\"data\"");
+		// Written with line breaks and indentation; strings inside keys and values stay as they are.
+		string json = JsonUtility.ToJson(dw, true);
 		return json;
 	}
 

@@ -25,16 +25,8 @@ public class CrossPromo_JsonGenerator : MonoBehaviour
             dw.data[i] = orgData[i].ToJsonFormat();
         }
 
-        string jsonStr = JsonUtility.ToJson(dw);
-        // Pretty-prints by plain text replacement, so any "{", "}" or "," inside string values,
-        // such as URLs, gets line breaks too.
-        jsonStr = jsonStr.Replace("{", "{" + System.Environment.NewLine + "    ")
-                            .Replace("[{", "[" + System.Environment.NewLine + "{")
-                            .Replace("}]", "}" + System.Environment.NewLine + "]")
-                            .Replace(",", "," + System.Environment.NewLine + "    ")
-                            .Replace("}", System.Environment.NewLine + "}")
-                            .Replace("    {", "{")
-                            .Replace("    \"data\"", "\"data\"");
+        // Written with line breaks and indentation; string values such as URLs stay as they are.
+        string jsonStr = JsonUtility.ToJson(dw, true);
         System.IO.File.WriteAllText(filePath, jsonStr);
         // Opens the written file with the system's default program for it.
         System.Diagnostics.Process.Start(filePath);

@@ -214,7 +214,7 @@ namespace UnityEngine
 
     public enum ScreenOrientation
     {
-        Portrait, LandscapeLeft
+        Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight
     }
 
     public static class Screen
@@ -243,6 +243,11 @@ namespace UnityEngine
         public static string ToJson(object obj)
         {
             return JsonConvert.SerializeObject(obj);
+        }
+
+        public static string ToJson(object obj, bool prettyPrint)
+        {
+            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None);
         }
 
         public static T FromJson<T>(string json)

@@ -12,6 +12,7 @@ public class ProgressTests : Play
         SPlayerPrefs.SetInt("Level1_gotDB", 0, true);
         SPlayerPrefs.SetInt("Level1_gotDB", 1, true);
         SPlayerPrefs.SetBool("NoBackup", true, false);
+        SPlayerPrefs.SetString("Name, {1}", "Goku, {Picollo}", true);
         string file = File.ReadAllText(Backup.GetFile());
         Assert.Contains("\"key\":\"Level1_gotDB\"", file.Replace(" ", ""));
         Assert.DoesNotContain("NoBackup", file);
@@ -21,5 +22,6 @@ public class ProgressTests : Play
         Assert.True(SPlayerPrefs.HasKey("Level1_gotDB"));
         Assert.Equal(1, SPlayerPrefs.GetInt("Level1_gotDB"));
         Assert.False(SPlayerPrefs.HasKey("NoBackup"));
+        Assert.Equal("Goku, {Picollo}", PlayerPrefs.GetString("Name, {1}"));
     }
 }
