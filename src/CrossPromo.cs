@@ -138,6 +138,7 @@ public class CrossPromo_Controller : MonoBehaviour
     int index;
     Text timer;
     Transform content;
+    Sprite promoSprite;
 
 	string promoStatus = "initializing";
 	string folder = string.Empty;
@@ -161,12 +162,14 @@ public class CrossPromo_Controller : MonoBehaviour
 
         DataWrapper dw = new DataWrapper();
         DataWrapper dw_local = new DataWrapper ();
+        CrossPromo_JSON[] saved = new CrossPromo_JSON[0];
 
 		// A saved copy of the last downloaded list exists, so one failed download falls back to it
 		// instead of retrying.
 		if (System.IO.File.Exists(folder + "ec98409s8d4r09013s2r48089zes20"))
         {
 			dw_local = JsonUtility.FromJson<DataWrapper>(System.IO.File.ReadAllText(folder + "ec98409s8d4r09013s2r48089zes20"));
+			saved = dw_local.data;
             www = new WWW(jsonURL);
             yield return www;
 
@@ -213,6 +216,14 @@ public class CrossPromo_Controller : MonoBehaviour
             // dw_local.data is indexed by the same i, so it must have at least as many entries as
             // dw.data.
             CrossPromo_Data d_local = new CrossPromo_Data(dw_local.data[i]);
+            // The saved list is replaced by the downloaded one above, so a cached file whose version
+            // differs from the saved entry of the same store link is outdated and deleted here.
+            CrossPromo_JSON savedEntry = System.Array.Find(saved, s => s.gameURL == d.gameURL);
+            string imgFile = CacheFile(d.pckgName + ".png"), videoFile = CacheFile(d.pckgName + ".mp4");
+            if (imgFile != null && (savedEntry == null || savedEntry.imageVersion != d.imageVersion))
+                System.IO.File.Delete(imgFile);
+            if (videoFile != null && (savedEntry == null || savedEntry.videoVersion != d.videoVersion))
+                System.IO.File.Delete(videoFile);
             if (!IsAppInstalled (d.pckgName))
             {
                 data.Add(d);
@@ -237,9 +248,15 @@ public class CrossPromo_Controller : MonoBehaviour
         CrossPromo_Data d = data[index];
         CrossPromo_Data d_local = data_local[index];
         // A game may have been installed since Start. This skips ahead until an uninstalled one is
-        // found. If every game is installed, the loop never ends.
+        // found. If every game is installed, there is no promo to prepare.
+        int skipped = 0;
         while (IsAppInstalled(d.pckgName))
         {
+            if (++skipped == data.Count)
+            {
+                promoStatus = "no promo";
+                yield break;
+            }
             index = (index + 1) % data.Count;
             d = data[index];
             d_local = data_local[index];
@@ -253,15 +270,16 @@ public class CrossPromo_Controller : MonoBehaviour
 			content.gameObject.SetActive(false);
 		}
 
-		// If the screen is in neither of these states, content keeps its previous value, which is
-		// null on the first run.
-		if (Screen.orientation == ScreenOrientation.LandscapeLeft ||
-			(Screen.orientation == ScreenOrientation.Portrait
+		// Either landscape side, or either portrait side with a portrait promo, uses the promo's own
+		// layout; a landscape promo on a portrait screen uses LandscapeForPortrait.
+		bool portrait = Screen.orientation == ScreenOrientation.Portrait || Screen.orientation == ScreenOrientation.PortraitUpsideDown;
+		if (Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.LandscapeRight ||
+			(portrait
 				&& d.orientation == "Portrait"))
 		{
 			content = transform.Find (d.orientation);
 		}
-		else if (Screen.orientation == ScreenOrientation.Portrait
+		else if (portrait
 			&& d.orientation == "Landscape")
 		{
 			content = transform.Find ("LandscapeForPortrait");
@@ -315,12 +333,19 @@ public class CrossPromo_Controller : MonoBehaviour
 			// downloaded list, not these versions.
 			d_local.imageVersion = d.imageVersion;
 
+			Destroy(tex);
 			tex = www.texture;
 		} else {
 			tex.LoadImage(System.IO.File.ReadAllBytes(imgFile));
 		}
 
-		content.Find("Image").GetComponent<Image>().sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+		// The sprite and texture of the promo prepared before are no longer shown.
+		if (promoSprite)
+		{
+			Destroy(promoSprite.texture);
+			Destroy(promoSprite);
+		}
+		content.Find("Image").GetComponent<Image>().sprite = promoSprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
 
         if (d.promotionType == "Image")
         {
@@ -405,8 +430,8 @@ public class CrossPromo_Controller : MonoBehaviour
             data_local[i].videoVersion = data[i].videoVersion;
             data[i].promotionType = "Video";
 			// Starts playback preparation only if this video belongs to the promo currently being
-			// prepared.
-			if (index == i && promoStatus != "no promo")
+			// prepared, once PreparePromo has chosen its content.
+			if (index == i && promoStatus != "no promo" && content)
             {
                 videoPlayer.url = videoFile;
                 videoPlayer.Prepare();

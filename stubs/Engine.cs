@@ -36,10 +36,11 @@ namespace UnityEngine
             return (Object)MemberwiseClone();
         }
 
-        /// <summary>Destroys a GameObject, the only kind the scripts destroy, at the end of the frame.</summary>
+        /// <summary>Destroys a GameObject at the end of the frame; a texture or sprite at once.</summary>
         public static void Destroy(Object obj)
         {
-            PlayMode.destroyQueue.Add((GameObject)obj);
+            if (obj is GameObject) PlayMode.destroyQueue.Add((GameObject)obj);
+            else obj.destroyed = true;
         }
 
         public static void DontDestroyOnLoad(Object target)

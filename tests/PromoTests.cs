@@ -180,13 +180,48 @@ public class PromoTests : Play
         Do("wait 1.5");
         Assert.Equal("com.a.game", Get<Image>(Content + "LandscapeForPortrait/Image").sprite.name);
         Assert.Null(Get<Image>(Content + "Landscape/Image").sprite);
+
+        Launch(promoJsonURL: List(Entry("com.a.game", "Image", "FF0000FF", true)));
+        Screen.orientation = ScreenOrientation.LandscapeRight;
+        Do("wait 1.5");
+        Assert.Equal("com.a.game", Get<Image>(Content + "Landscape/Image").sprite.name);
+    }
+
+    [Fact]
+    public void VideoDownloadedBeforeTheFirstPrepareIsPreparedByIt()
+    {
+        Video("com.v.game.mp4", 3);
+        Launch(promoJsonURL: List(Entry("com.v.game", "Video", "0000FFFF", false)));
+        Do("wait 1.5");
+        Assert.DoesNotContain(lines, line => line.StartsWith("[exception]"));
+        Assert.Equal("2", Get<Text>(Content + "Landscape/Close/Text").text);
+    }
+
+    // A sprite named after the game is a fresh download; one named by its size comes from the cache.
+    [Fact]
+    public void ChangedImageVersionIsDownloadedAfterARestartOrWithANewGame()
+    {
+        string entry = Entry("com.a.game", "Image", "FF0000FF", true);
+        Launch(promoJsonURL: List(entry));
+        Do("wait 1.5");
+        string second = List(entry.Replace("\"imageVersion\":\"1\"", "\"imageVersion\":\"2\""));
+        Launch(fresh: false, promoJsonURL: second);
+        Do("wait 0.5");
+        Launch(fresh: false, promoJsonURL: second);
+        Do("wait 1.5");
+        Assert.Equal("com.a.game", Get<Image>(Content + "Landscape/Image").sprite.name);
+
+        Launch(fresh: false, promoJsonURL: List(entry.Replace("\"imageVersion\":\"1\"", "\"imageVersion\":\"3\""), Entry("com.c.game", "Image", "00FF00FF", false)));
+        Do("wait 1.5");
+        Assert.Equal("com.a.game", Get<Image>(Content + "Landscape/Image").sprite.name);
     }
 
     [Fact]
     public void GeneratorWritesAListThatTheControllerReadsBack()
     {
         Launch();
-        File.WriteAllText(Path.Combine(folder, "entries.json"), "[" + Entry("com.a.game", "Image", "FF0000FF", true) + "," + Entry("com.b.game", "Image", "11223344", false) + "]");
+        File.WriteAllText(Path.Combine(folder, "entries.json"), "[" + Entry("com.a.game", "Image", "FF0000FF", true) + "," +
+            Entry("com.b.game", "Image", "11223344", false).Replace("\"gameName\":\"com.b.game\"", "\"gameName\":\"B, {the} game\"") + "]");
         string output = Path.Combine(folder, "generated.json");
         Do("generate " + output + " " + Path.Combine(folder, "entries.json"));
         AssertPrinted("generated " + output);
@@ -194,6 +229,7 @@ public class PromoTests : Play
         var list = JsonUtility.FromJson<CrossPromo_Controller.DataWrapper>(File.ReadAllText(output));
         Assert.Equal(2, list.count);
         Assert.Equal("11223344", list.data[1].borderColor_);
+        Assert.Equal("B, {the} game", list.data[1].gameName);
         Assert.Equal("com.b.game.png", Path.GetFileName(list.data[1].imageURL));
 
         Launch(promoJsonURL: new Uri(output).AbsoluteUri);
