@@ -36,6 +36,7 @@ public class AI_Control : MonoBehaviour
     private string currentItem = string.Empty;
     private string[] items = new string[] { "Cloud", "Protector", "SpeedUp", "Spike", "SuperJump" };
     private bool isProtected;
+    private int shields;
     private int orgSpeed;
     private bool isUsingCloud;
     private string moveAnimation = "Move";
@@ -424,6 +425,8 @@ public class AI_Control : MonoBehaviour
 
         while (true)
         {
+            // With no racer one place ahead, as for the leader, the racer runs at orgSpeed.
+            moveSpeed = orgSpeed;
             foreach (var pControl in pControls)
             {
                 if (pControl.pos == pos - 1)
@@ -497,7 +500,10 @@ public class AI_Control : MonoBehaviour
                 fillPowerFactor = 0.5f;
                 isProtected = true;
                 PlayAudio(gm.sndProtector);
+                shields++;
                 yield return new WaitForSeconds(7);
+                // A shield used while this one ran keeps the protection until it ends too.
+                if (--shields > 0) { break; }
                 isProtected = false;
                 fillPowerFactor = startFillPowerFactor;
                 transform.Find("Protector").gameObject.SetActive(false);

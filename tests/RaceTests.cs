@@ -57,6 +57,10 @@ public class RaceTests : Play
         Place("Vegeta", Racer("MrSatan").position.x - 12);
         Do("wait 1.1");
         Assert.True(Get<AI_Control>("Vegeta").moveSpeed > 300);
+        // and runs at its own speed again once it leads
+        Place("Vegeta", Racer("Picollo").position.x + 20);
+        Do("wait 1.1");
+        Assert.Equal(300, Get<AI_Control>("Vegeta").moveSpeed);
     }
 
     [Fact]
