@@ -107,7 +107,7 @@ public static class Layouts
         Camera();
         Obj("Scenes").Add<Scenes>();
         Obj("AdmobAds").Add<AdmobAds>();
-        Obj("Loading/Line").Sprite("LoadingLine");
+        Obj("Loading/Line").Sprite("LoadingLine").transform.localScale = new Vector3(0, 1, 1);
         Button("Race");
         Button("Tournament");
         Button("ShowTutorial");
@@ -273,6 +273,6 @@ public static class Layouts
         Obj("Canvas/Pause/Resume").Add<Button>();
         Obj("Canvas/Pause/GoToMain").Add<Button>();
         Obj("Canvas/Pause").SetActive(false);
-        Obj("Canvas/Loading/Line").Add<Image>();
+        Obj("Canvas/Loading/Line").Add<Image>().transform.localScale = new Vector3(0, 1, 1);
     }
 }

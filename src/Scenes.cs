@@ -34,7 +34,7 @@ public class Scenes : MonoBehaviour
             Transform line = GameObject.Find("Loading/Line").transform;
             while (!async.isDone)
             {
-                line.localScale += Vector3.right * async.progress;
+                line.localScale = new Vector3(async.progress, line.localScale.y, line.localScale.z);
                 yield return new WaitForEndOfFrame();
             }
         }
@@ -56,7 +56,7 @@ public class Scenes : MonoBehaviour
             Transform line = GameObject.Find("Loading/Line").transform;
             while (!async.isDone)
             {
-                line.localScale += Vector3.right * async.progress;
+                line.localScale = new Vector3(async.progress, line.localScale.y, line.localScale.z);
                 yield return new WaitForEndOfFrame();
             }
         }

@@ -48,11 +48,10 @@ public class MenuTests : Play
         Assert.Equal("Goku_Grey", Get<SpriteRenderer>("CharacterSelection/Window/Goku").sprite.name);
         AssertPrinted("[sound] Main Camera: Picollo_Start");
         Assert.True(Get<BoxCollider2D>("CharacterSelection/Window/PlayPreventer").enabled);
-        float grown = Find("Loading/Line").transform.localScale.x;
-        Assert.True(grown > 1);
+        Assert.True(Find("Loading/Line").transform.localScale.x > 0);
         Do("wait 0.5");
         Assert.Equal("Main", SceneManager.GetActiveScene().name);
-        Assert.True(Find("Loading/Line").transform.localScale.x > grown);
+        Assert.Equal(0.9f, Find("Loading/Line").transform.localScale.x);
         Do("wait 1");
         Assert.Equal("Level1", SceneManager.GetActiveScene().name);
     }
