@@ -425,7 +425,7 @@ public class AI_Control : MonoBehaviour
 
         while (true)
         {
-            // With no racer one place ahead, as for the leader, the racer runs at orgSpeed.
+            // orgSpeed unless the racer one place ahead is far away; the leader has none ahead.
             moveSpeed = orgSpeed;
             foreach (var pControl in pControls)
             {
@@ -435,7 +435,6 @@ public class AI_Control : MonoBehaviour
                     {
                         moveSpeed = orgSpeed + 5 * (pos + 1);
                     }
-                    else { moveSpeed = orgSpeed; }
                     break;
                 }
             }
